@@ -53,12 +53,6 @@ namespace Subassembly
 					needToRecompileProxyAssembly = true;
 				}
 			}
-			else // the template can't be found, so the proxy dll is neither rebuilt nor loaded
-			{
-				// The fields stay null, so Draw and the other forwarding methods throw
-				// NullReferenceException on the null MethodInfo.
-				return;
-			}
 
 			if (needToRecompileProxyAssembly)
 			{
@@ -85,8 +79,8 @@ namespace Subassembly
 				CompileCodes(sourceCodes, assembliesReferenced, proxyAssemblyFileName);
 			}
 
-			// Reached both after a rebuild and when the existing DLL is at least as new as the
-			// template. Any load failure leaves every field null, so later calls throw.
+			// Reached after a rebuild, and when the existing DLL is at least as new as the template
+			// or the template is absent. Any load failure leaves every field null, so later calls throw.
 			InitializeMethods(proxyAssemblyFileName);
 		}
 
