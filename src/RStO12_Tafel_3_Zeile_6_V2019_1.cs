@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
@@ -80,7 +81,8 @@ namespace Subassembly
 			}
 
 			// Reached after a rebuild, and when the existing DLL is at least as new as the template
-			// or the template is absent. Any load failure leaves every field null, so later calls throw.
+			// or the template is absent. Any load failure throws ApplicationException with its cause, which
+			// makes the type unusable for the whole process (TypeInitializationException).
 			InitializeMethods(proxyAssemblyFileName);
 		}
 
@@ -89,8 +91,7 @@ namespace Subassembly
 			try
 			{
 				Assembly assembly = Assembly.LoadFrom(dllFile);
-				// Passing true makes a missing type throw, which the catch below swallows, leaving
-				// all fields null.
+				// Passing true makes a missing type throw, which the catch below reports with its cause.
 				Type type = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_3_Zeile_6_V2019_1", true);
 
 				_DrawMethod = type.GetMethod("Draw");
@@ -100,8 +101,9 @@ namespace Subassembly
 
 				_subassemblyProxy = Activator.CreateInstance(type);
 			}
-			catch (Exception)
+			catch (Exception exception)
 			{
+				throw new ApplicationException("Failed to load the proxy assembly! " + exception.Message, exception);
 			}
 		}
 
@@ -115,7 +117,7 @@ namespace Subassembly
 				CompilerResults compilerResults = csharpCP.CompileAssemblyFromSource(compilerParam, sourceCodes);
 				if(compilerResults.Errors.HasErrors)
 				{
-					throw new ApplicationException("Failed to compile assembly from source!" + compilerResults.Errors.ToString());
+					throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, compilerResults.Errors.Cast<CompilerError>()));
 				}
 			}
 		}
