@@ -81,8 +81,7 @@ namespace Subassembly
 			}
 
 			// Reached after a rebuild, and when the existing DLL is at least as new as the template
-			// or the template is absent. Any load failure throws ApplicationException with its cause, which
-			// makes the type unusable for the whole process (TypeInitializationException).
+			// or the template is absent. Any load failure throws ApplicationException with its cause, as above.
 			InitializeMethods(proxyAssemblyFileName);
 		}
 
